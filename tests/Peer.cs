@@ -69,9 +69,13 @@ namespace com.galvorio.lynx.tests
 
         public void Dispose()
         {
-            if (!mProcess.HasExited)
+            try
             {
                 answer("q");
+            }
+            catch (IOException)
+            {
+                // It has ended already.
             }
             if (!mProcess.WaitForExit(20000))
             {
