@@ -162,9 +162,10 @@ namespace com.galvorio.lynx.example
 
             public void onNotify(HwDevice device, int eventType, object obj)
             {
-                string text = obj == null || obj is int ? "" + obj : "";
-                if (text == "")
+                string text = "" + obj;
+                if (obj != null && !(obj is int))
                 {
+                    text = "";
                     foreach (System.Reflection.PropertyInfo field in obj.GetType().GetProperties())
                     {
                         text += field.Name + "=" + field.GetValue(obj, null) + " ";

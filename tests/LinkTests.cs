@@ -34,9 +34,8 @@ namespace com.galvorio.lynx.tests
         public void connectVerifiesAndBothSidesListTheDevice()
         {
             int port = Peer.freePort();
-            using (Peer peer = Peer.listen(port))
+            using (Peer peer = Peer.listen(port, "y"))
             {
-                peer.answer("y");
                 Assert.Equal(HwLynxConstant.SUCCESS, mStack.connectBluetooth("" + port));
                 Assert.Single(mDevices.get());
                 Assert.True(peer.waitFor("devices (1)"));
@@ -47,9 +46,8 @@ namespace com.galvorio.lynx.tests
         public void refusedOrUnansweredConnectionFails()
         {
             int port = Peer.freePort();
-            using (Peer peer = Peer.listen(port))
+            using (Peer peer = Peer.listen(port, "n"))
             {
-                peer.answer("n");
                 Assert.NotEqual(HwLynxConstant.SUCCESS, mStack.connectBluetooth("" + port));
                 Assert.True(peer.waitFor("refused"));
                 Assert.Empty(mDevices.get());
@@ -61,10 +59,8 @@ namespace com.galvorio.lynx.tests
         public void secondConnectionIsAlreadyTrusted()
         {
             int port = Peer.freePort();
-            using (Peer peer = Peer.listen(port))
+            using (Peer peer = Peer.listen(port, "y", "y"))
             {
-                peer.answer("y");
-                peer.answer("y");
                 Assert.Equal(HwLynxConstant.SUCCESS, mStack.connectBluetooth("" + port));
                 Assert.True(peer.waitFor("not trusted yet"));
                 mStack.disconnectBluetooth(mDevices.get()[0]);
@@ -78,9 +74,8 @@ namespace com.galvorio.lynx.tests
         public void disconnectEmptiesBothDeviceLists()
         {
             int port = Peer.freePort();
-            using (Peer peer = Peer.listen(port))
+            using (Peer peer = Peer.listen(port, "y"))
             {
-                peer.answer("y");
                 Assert.Equal(HwLynxConstant.SUCCESS, mStack.connectBluetooth("" + port));
                 Assert.True(peer.waitFor("devices (1)"));
                 mStack.disconnectBluetooth(mDevices.get()[0]);

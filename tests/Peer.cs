@@ -37,12 +37,17 @@ namespace com.galvorio.lynx.tests
         }
 
         /// <summary>
-        /// The example's listen side, once it listens on port.
+        /// The example's listen side, once it listens on port, with its answers to the devices
+        /// that connect.
         /// </summary>
-        public static Peer listen(int port)
+        public static Peer listen(int port, params string[] answers)
         {
             Peer peer = new Peer(newFolder(), "listen", "" + port, "LynxNet", "secret");
             Assert.True(peer.waitFor("listening on port"));
+            foreach (string answer in answers)
+            {
+                peer.answer(answer);
+            }
             return peer;
         }
 
