@@ -54,13 +54,14 @@ namespace com.galvorio.lynx.tests
         public void keyStoreIsMadeOnceThenLoaded()
         {
             string home = Peer.newFolder();
-            string security = Path.Combine(home, "MateTrans", "Security");
             int nobody = Peer.freePort();
 
             using (Peer first = new Peer(home, "connect", "" + nobody))
             {
                 Assert.True(first.waitFor("connectBluetooth: -1"));
             }
+            string security = Path.GetDirectoryName(
+                Directory.GetFiles(home, "SelfKey.txt", SearchOption.AllDirectories).Single());
             byte[] cert = File.ReadAllBytes(Path.Combine(security, "SelfCert.txt"));
             byte[] key = File.ReadAllBytes(Path.Combine(security, "SelfKey.txt"));
 
