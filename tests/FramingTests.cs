@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using com.galvorio.lynx.adapter.api;
@@ -43,6 +44,51 @@ namespace com.galvorio.lynx.tests
             Assert.Equal(2, receiver.receive(buffer));
             Assert.Equal(new byte[] { 4, 5 }, buffer.Take(2).ToArray());
         }
+
+        [Fact]
+        public void slicesBeforeAFailedReadAreDropped()
+        {
+            CommonBluetoothDataWrapper wrapper = new CommonBluetoothDataWrapper(6);
+            ScriptedChannel inner = new ScriptedChannel();
+            inner.mReads.Enqueue(wrapper.wrapCommandPackets(300, new byte[300], 128)[0]);
+            inner.mReads.Enqueue(null);
+            inner.mReads.Enqueue(wrapper.wrapCommandPackets(2, new byte[] { 4, 5 }, 128)[0]);
+            BluetoothDataWrapperChannel receiver = new BluetoothDataWrapperChannel(inner);
+
+            byte[] buffer = new byte[1024];
+            Assert.Equal(-1, receiver.receive(buffer));
+            Assert.Equal(2, receiver.receive(buffer));
+            Assert.Equal(new byte[] { 4, 5 }, buffer.Take(2).ToArray());
+        }
+
+        /// <summary>
+        /// An inner channel that hands out the given reads in order; a null read fails.
+        /// </summary>
+        private class ScriptedChannel : ICommandChannel
+        {
+            public Queue<byte[]> mReads = new Queue<byte[]>();
+
+            public int receive(byte[] buffer)
+            {
+                byte[] read = mReads.Dequeue();
+                if (read == null)
+                {
+                    return -1;
+                }
+                read.CopyTo(buffer, 0);
+                return read.Length;
+            }
+
+            public int send(byte[] buffer) { return 0; }
+
+            public void close() { }
+
+            public int getType() { return 0; }
+
+            public string getName() { return ""; }
+
+            public string getMacString() { return ""; }
+        }
     }
 
     /// <summary>
@@ -71,6 +117,14 @@ namespace com.galvorio.lynx.tests
             }
             Assert.Equal(cert, File.ReadAllBytes(Path.Combine(security, "SelfCert.txt")));
             Assert.Equal(key, File.ReadAllBytes(Path.Combine(security, "SelfKey.txt")));
+
+            // A store file cut short, as by an interrupted write, is made anew.
+            File.WriteAllBytes(Path.Combine(security, "SelfCert.txt"), cert.Take(cert.Length / 2).ToArray());
+            using (Peer third = new Peer(home, "connect", "" + nobody))
+            {
+                Assert.True(third.waitFor("connectBluetooth: -1"));
+            }
+            Assert.Equal(cert.Length, File.ReadAllBytes(Path.Combine(security, "SelfCert.txt")).Length);
         }
     }
 }

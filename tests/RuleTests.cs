@@ -44,6 +44,7 @@ namespace com.galvorio.lynx.tests
             string name = "Café 网络";
             Assert.Equal("436166C3A920E7BD91E7BB9C", HEXUtils.stringToHex(name));
             Assert.Equal(name, HEXUtils.hexToString(HEXUtils.stringToHex(name)));
+            Assert.Equal(name + "\n", HEXUtils.unicodeToString(HEXUtils.stringToUnicode(name + "\n")));
         }
 
         [Fact]
@@ -53,6 +54,7 @@ namespace com.galvorio.lynx.tests
             Assert.Equal("ff", HEXUtils.intToHex(-1));
             Assert.Equal("000186a0", HEXUtils.int2Uint32Hex(100000));
             Assert.Equal("012c", HEXUtils.int2Uint16Hex(300));
+            Assert.Equal(255, HEXUtils.byteToInt(-1));
             Assert.Equal("0AFF", HEXUtils.byteToHex(new byte[] { 0x0A, 0xFF }));
             Assert.Equal(new byte[] { 0x0A, 0xFF }, HEXUtils.hexToBytes("0a ff"));
         }
@@ -71,6 +73,8 @@ namespace com.galvorio.lynx.tests
             Assert.Equal("x", HwXMLUtil.GetMiddleString("<A>x</A>", "<A>", "</A>"));
             Assert.Equal("", HwXMLUtil.GetMiddleString("<A>x</A>", "<B>", "</A>"));
             Assert.Equal("x<C>", HwXMLUtil.GetMiddleString("<A>x<C>", "<A>", "</A>"));
+            Assert.Equal("<A>x<C>", HwXMLUtil.GetMiddleString("<A>x<C>", "<A>", "</A>", true));
+            Assert.Equal("x", HwXMLUtil.GetMiddleString("|x|", "|", "|"));
         }
 
         [Fact]

@@ -83,12 +83,18 @@ namespace com.galvorio.lynx.connection
         /// </summary>
         public virtual void registerCommandReceiverObserver(IDataReceiver reciever)
         {
-            mReceivers.Add(reciever);
+            lock (mReceivers)
+            {
+                mReceivers.Add(reciever);
+            }
         }
 
         public virtual void unregisterCommandReceiverObserver(IDataReceiver reciever)
         {
-            mReceivers.Remove(reciever);
+            lock (mReceivers)
+            {
+                mReceivers.Remove(reciever);
+            }
         }
 
         public virtual void addChannel(HwDevice remotDevice, ICommandChannel channelHandler)
@@ -123,11 +129,17 @@ namespace com.galvorio.lynx.connection
 
         /// <summary>
         /// Called from receiver tasks. Every registered receiver gets the same buffer, in
-        /// registration order.
+        /// registration order. They are taken from a copy of the list, so a receiver may
+        /// register or unregister meanwhile.
         /// </summary>
         public virtual void receive(HwDevice remotDevice, int length, byte[] buffer)
         {
-            foreach (IDataReceiver commandReceiver in mReceivers)
+            List<IDataReceiver> receivers;
+            lock (mReceivers)
+            {
+                receivers = new List<IDataReceiver>(mReceivers);
+            }
+            foreach (IDataReceiver commandReceiver in receivers)
             {
                 commandReceiver.receive(remotDevice, length, buffer);
             }

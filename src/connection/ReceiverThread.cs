@@ -28,19 +28,23 @@ namespace com.galvorio.lynx.connection
         public static ReceiverThread buildThread(HwDevice remotDevice, ICommandChannel commandChannel, IReceiverThreadCallback receiverThreadCallback)
         {
             ReceiverThread receiverThread;
-            if (mMapThreads.ContainsKey(commandChannel))
+            // The map is shared by every link's loop, so it is only touched under its own lock.
+            lock (mMapThreads)
             {
-                receiverThread = mMapThreads[commandChannel];
-                // An existing loop keeps running, and only its callback is swapped.
-                receiverThread.ReceiverThreadCallback = receiverThreadCallback;
-            }
-            else
-            {
-                receiverThread = new ReceiverThread(remotDevice, commandChannel, receiverThreadCallback);
-                mMapThreads[commandChannel] = receiverThread;
-                // The loop is added to the map before it starts, so close() from the loop always
-                // finds its entry to remove.
-                receiverThread.mTask.Start();
+                if (mMapThreads.ContainsKey(commandChannel))
+                {
+                    receiverThread = mMapThreads[commandChannel];
+                    // An existing loop keeps running, and only its callback is swapped.
+                    receiverThread.ReceiverThreadCallback = receiverThreadCallback;
+                }
+                else
+                {
+                    receiverThread = new ReceiverThread(remotDevice, commandChannel, receiverThreadCallback);
+                    mMapThreads[commandChannel] = receiverThread;
+                    // The loop is added to the map before it starts, so close() from the loop always
+                    // finds its entry to remove.
+                    receiverThread.mTask.Start();
+                }
             }
 
             return receiverThread;
@@ -101,7 +105,10 @@ namespace com.galvorio.lynx.connection
                 mReceiver.onClosed(mRemotDevice, mCommandChannel);
 
             }
-            mMapThreads.Remove(mCommandChannel);
+            lock (mMapThreads)
+            {
+                mMapThreads.Remove(mCommandChannel);
+            }
         }
 
         private Task mTask;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Management;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Text;
@@ -255,6 +256,10 @@ namespace com.galvorio.lynx.security
             catch (IOException e)
             {
                 Log.i(TAG, "read() IOException e = " + e.Message);
+            }
+            catch (SerializationException e)
+            {
+                Log.i(TAG, "read() SerializationException e = " + e.Message);
             }
             finally
             {
@@ -752,7 +757,10 @@ namespace com.galvorio.lynx.security
             bool verifySign = false;
             string xmlCerStr = HwXMLUtil.GetMiddleString(msg, "<Key>", "</Key>");
             string strId = HwXMLUtil.GetMiddleString(msg, "<CerID>", "</CerID>");
-            if (!string.IsNullOrEmpty(xmlCerStr))
+            // Only the certificate that an authorization step carries brings its own key; every
+            // other step is checked against a key that is already known.
+            if (!string.IsNullOrEmpty(xmlCerStr) && (backMsg.getStep() == HwSession.RECEIVE_REQUEST_AUTHORIZATION
+                    || backMsg.getStep() == HwSession.RECEIVE_RESPONSE_AUTHORIZATION))
             {
                 receivedXmlPublicKey = xmlCerStr;
             }

@@ -70,7 +70,7 @@ namespace com.galvorio.lynx.security
         }
         /// <summary>
         /// Example: source "a[b]c", head "[", tail "]" gives StartPoint 1 and EndPoint 3, so "b",
-        /// or "[b]" when KeepHeadAndTail is set. Only the first occurrence of each marker counts.
+        /// or "[b]" when KeepHeadAndTail is set. Only the first head and the first tail after it count.
         /// </summary>
         public static string GetMiddleString(string source, string strHead, string strTail, bool KeepHeadAndTail)
         {
@@ -91,7 +91,8 @@ namespace com.galvorio.lynx.security
                     EndPoint = source.Length;
                 }
                 else
-                    EndPoint = source.IndexOf(strTail);
+                    // The tail is looked for after the head, so equal markers enclose the text.
+                    EndPoint = source.IndexOf(strTail, StartPoint < 0 ? 0 : StartPoint + (strHead ?? "").Length);
 
                 // A tail that is not found means extract to the end of source rather than fail.
                 if (EndPoint < 0) 
@@ -106,7 +107,8 @@ namespace com.galvorio.lynx.security
                 {
                     if (KeepHeadAndTail)
                     {
-                        int nLen = EndPoint + strTail.Length - StartPoint;
+                        // A tail that is not found adds nothing past the end of source.
+                        int nLen = Math.Min(EndPoint + strTail.Length, source.Length) - StartPoint;
                         Result = source.Substring(StartPoint, nLen);
                     }
                     else
@@ -121,8 +123,7 @@ namespace com.galvorio.lynx.security
             }
             catch (Exception)
             {
-                // Out-of-range Substring calls, such as a tail found before the head, end here as
-                // an empty result.
+                // Out-of-range Substring calls end here as an empty result.
                 return "";
             }
         }

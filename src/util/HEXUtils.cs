@@ -66,8 +66,7 @@ namespace com.galvorio.lynx.util
 		}
 
 		/// <summary>
-		/// Characters up to 128 are padded with "00"; above 128 the raw hex is appended, so only
-		/// code points of 0x1000 and up come out as four digits.
+		/// Each character comes out as four hex digits, as unicodeToString reads them back.
 		/// </summary>
 		public static string stringToUnicode(string @string)
 		{
@@ -86,12 +85,12 @@ namespace com.galvorio.lynx.util
 					// 大于128则为汉字
 					if (c > 128)
 					{
-						unicode.Append(temp);
+						unicode.Append(temp.PadLeft(4, '0'));
 					}
 					else
 					{
 						// 否则为其他字符
-						unicode.Append("00" + temp);
+						unicode.Append("00" + temp.PadLeft(2, '0'));
 					}
 				}
 				return unicode.ToString();
@@ -228,7 +227,7 @@ namespace com.galvorio.lynx.util
 			rt = data;
 			if (temp > 0)
 			{
-				rt = (data - 128);
+				rt = (data & 0x7F) + 128;
 				if (rt < 0)
 				{
 					rt += (0xff + 1);

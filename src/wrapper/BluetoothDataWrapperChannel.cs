@@ -115,7 +115,10 @@ namespace com.galvorio.lynx.wrapper
                 // A negative length from the inner channel ends the whole receive, dropping any
                 // slices collected so far.
                 if (receiveLength < 0)
+                {
+                    bs.Clear();
                     return -1;
+                }
 
                 // Packets without the head byte or with a bad CRC are only marked failed; the loop
                 // keeps reading.
@@ -278,13 +281,14 @@ namespace com.galvorio.lynx.wrapper
 
         /// <summary>
         /// Accepts data whose first byte is the head value and that has at least five bytes, where
-        /// the last two bytes match the CRC of everything before them. The whole array is checked,
-        /// so unused trailing bytes in a larger buffer make the check fail.
+        /// the packet's last two bytes match the CRC of the bytes before them. Only the packet
+        /// that its length field gives is checked, not the bytes after it in a larger buffer.
         /// </summary>
         private bool checkResponse(byte[] data)
         {
             bool result = false;
-            String hexString = HEXUtils.byteToHex(data);
+            int packetLength = Math.Min(BluetoothDataWrapperBase.getResponseDataLength(data) + 4, data.Length);
+            String hexString = HEXUtils.byteToHex(data).Substring(0, 2 * packetLength);
             Log.Log.d(TAG, "hexString = " + hexString + ",hexString.length() = "
                     + hexString.Length);
             // The first two hex digits are taken before the length check, so an empty array makes

@@ -141,7 +141,7 @@ namespace com.galvorio.lynx.service.fileshare
 				{
 				case 127:
 				{
-					Log.d(TAG, "mCode = " + HEXUtils.hexToInt(itemTLV.Tag));
+					Log.d(TAG, "mCode = " + HEXUtils.hexToInt(itemTLV.Value));
 					respond.mCode = HEXUtils.hexToInt(itemTLV.Value);
 					respond.mResult = (respond.mCode == 100000);
 					break;
@@ -188,7 +188,7 @@ namespace com.galvorio.lynx.service.fileshare
 				{
 				case 127:
 				{
-					Log.d(TAG, "mCode = " + HEXUtils.hexToInt(itemTLV.Tag));
+					Log.d(TAG, "mCode = " + HEXUtils.hexToInt(itemTLV.Value));
 					respond.mCode = HEXUtils.hexToInt(itemTLV.Value);
 					respond.mResult = (respond.mCode == 100000);
 					break;
