@@ -53,6 +53,14 @@ namespace com.galvorio.lynx.tests
                 Assert.Empty(mDevices.get());
             }
             Assert.Equal(HwLynxConstant.CONNECT_FAILED, mStack.connectBluetooth("" + port));
+
+            port = Peer.freePort();
+            using (Peer peer = Peer.listen(port))
+            {
+                // The peer ends while it asks, so the link is lost before any answer.
+                new Thread(() => { if (peer.waitFor("allow it?")) peer.kill(); }).Start();
+                Assert.NotEqual(HwLynxConstant.SUCCESS, mStack.connectBluetooth("" + port));
+            }
         }
 
         [Fact]

@@ -72,6 +72,11 @@ namespace com.galvorio.lynx.tests
             return false;
         }
 
+        public void kill()
+        {
+            mProcess.Kill();
+        }
+
         public void Dispose()
         {
             try

@@ -678,7 +678,8 @@ namespace com.galvorio.lynx.security
             sessions.Add(newSession);
             ProcessSessions();
             Log.i(TAG, "RequestAuthorization() Authorization End");
-            if (newSession.getError() == HwSession.ERROR_NONE)
+            // A session still listed got no answer, as when the link is lost while it waits.
+            if (newSession.getError() == HwSession.ERROR_NONE && !sessions.Contains(newSession))
                 return true;
             return false;
         }
@@ -707,7 +708,7 @@ namespace com.galvorio.lynx.security
                 sessions.Add(newSession);
                 ProcessSessions();
                 Log.i(TAG, "RequestAuthentication() Authentication End");
-                if (newSession.getError() == HwSession.ERROR_NONE)
+                if (newSession.getError() == HwSession.ERROR_NONE && !sessions.Contains(newSession))
                 {
                     return true;
                 }
