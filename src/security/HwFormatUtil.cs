@@ -8,6 +8,7 @@ namespace com.galvorio.lynx.security
 	using TlvUtils = com.galvorio.lynx.util.TlvUtils;
 	using TLV = com.galvorio.lynx.util.TLV;
 	using TLVFather = com.galvorio.lynx.util.TLVFather;
+	using CommandID = com.galvorio.lynx.util.CommandID;
 
 	/// <summary>
 	/// 脱离XML工具类
@@ -83,10 +84,10 @@ namespace com.galvorio.lynx.security
 		public static byte[] packSecurityMessage(String msg)
 		{
 			StringBuilder commandBuilder = new StringBuilder("");
-			commandBuilder.Append(HEXUtils.intToHex(103));
-			commandBuilder.Append(HEXUtils.intToHex(1));
+			commandBuilder.Append(HEXUtils.intToHex(CommandID.SERVICE_SECURITY));
+			commandBuilder.Append(HEXUtils.intToHex(CommandID.OPERATION_GET_MESSAGE));
 			String msgHex = HEXUtils.stringToHex(msg);
-			commandBuilder.Append(HEXUtils.intToHex(1) + TlvUtils.getTLVFormatLenght(msgHex.Length / 2) + msgHex);
+			commandBuilder.Append(HEXUtils.intToHex(CommandID.T_MESSAGE) + TlvUtils.getTLVFormatLenght(msgHex.Length / 2) + msgHex);
 			return HEXUtils.hexToBytes(commandBuilder.ToString());
 		}
 
@@ -102,7 +103,7 @@ namespace com.galvorio.lynx.security
 				int tempTag = Convert.ToInt32(itemTLV.Tag, 16);
 				switch (tempTag)
 				{
-				case 1:	//加密认证消息
+				case CommandID.T_MESSAGE:	//加密认证消息
 					msg = HEXUtils.hexToString(itemTLV.Value);
 					break;
 				default:

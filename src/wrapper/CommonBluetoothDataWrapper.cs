@@ -215,7 +215,7 @@ namespace com.galvorio.lynx.wrapper
             byte[] data = null;
             {
                 // Without the head byte, data stays null, so the caller drops this slice.
-                if (packet[0] == 0xAA)
+                if (packet[0] == HEAD)
                 {
                     // Data starts after the head, the length field and 3 more header bytes. Its
                     // size leaves out those header bytes and a 2-byte trailer.

@@ -4,10 +4,11 @@ using System;
 using com.galvorio.lynx;
 using com.galvorio.lynx.connection;
 using com.galvorio.lynx.service.common;
+using com.galvorio.lynx.util;
 using Util.Log;
 	/// <summary>
-	/// Desktop-side file-sharing client. Observer event numbers here are literal: 1/2 for enable
-	/// success/failure, 3/4 for disable, 5/6 for the Wi-Fi ping.
+	/// Desktop-side file-sharing client: sends enable/disable and ping requests and turns the
+	/// device's replies into HwFileShareEventType notifications.
 	/// </summary>
 	public class HwFileShareClient : IDataReceiver
 	{
@@ -58,7 +59,7 @@ using Util.Log;
                 int operationType = mCommandPackager.getOperationType(buffer);
                 switch (operationType)
                 {
-                    case 3:
+                    case CommandID.OPERATION_SET_SERVER_ENABLE_RESPOND:
                        
                         HwFileShareCommandPackager.SetServerEnableRespond setServerEnableRespond_1 = this.mCommandPackager.unpackSetServerStateRespond(buffer);
                         // This log reads mFileShareInfo before checking mResult, so a null info on
@@ -67,28 +68,28 @@ using Util.Log;
                         Log.i(TAG, "OPERATION_SET_SERVER_ENABLE_RESPOND " + setServerEnableRespond_1.mFileShareInfo.mIP + setServerEnableRespond_1.mFileShareInfo.mPort);
                         if (setServerEnableRespond_1.mResult)
                         {
-                            this.mFileShareObserver.onNotify(remotDevice, 1, setServerEnableRespond_1.mFileShareInfo);
+                            this.mFileShareObserver.onNotify(remotDevice, HwFileShareEventType.EVENT_TYPE_FILESHARE_ENABLE_SUCCESSFULL, setServerEnableRespond_1.mFileShareInfo);
                         }
                         else
                         {
-                            this.mFileShareObserver.onNotify(remotDevice, 2, setServerEnableRespond_1.mCode);
+                            this.mFileShareObserver.onNotify(remotDevice, HwFileShareEventType.EVENT_TYPE_FILESHARE_ENABLE_FAILED, setServerEnableRespond_1.mCode);
                         }
                         break;
 
-                    case 4:
+                    case CommandID.OPERATION_SET_SERVER_DISABLE_RESPOND:
                         HwFileShareCommandPackager.SetServerEnableRespond setServerEnableRespond_2 = this.mCommandPackager.unpackSetServerStateRespond(buffer);
                         // Disable replies report only the result code, with no server details.
-                        this.mFileShareObserver.onNotify(remotDevice, setServerEnableRespond_2.mResult ? 3 : 4, setServerEnableRespond_2.mCode);
+                        this.mFileShareObserver.onNotify(remotDevice, setServerEnableRespond_2.mResult ? HwFileShareEventType.EVENT_TYPE_FILESHARE_DISABLE_SUCCESSFULL : HwFileShareEventType.EVENT_TYPE_FILESHARE_DISABLE_FAILED, setServerEnableRespond_2.mCode);
                         break;
-                    case 6:
+                    case CommandID.OPERATION_PING_SERVER_RESPOND:
                         HwFileShareCommandPackager.PingWifiRespond pingWifiRespond = this.mCommandPackager.unpackPingWifiRespond(buffer);
                         if (pingWifiRespond.mResult)
                         {
-                            this.mFileShareObserver.onNotify(remotDevice, 5, pingWifiRespond.mPingInfo);
+                            this.mFileShareObserver.onNotify(remotDevice, HwFileShareEventType.EVENT_TYPE_PING_SUCCESSFUL, pingWifiRespond.mPingInfo);
                         }
                         else
                         {
-                            this.mFileShareObserver.onNotify(remotDevice, 6, pingWifiRespond.mCode);
+                            this.mFileShareObserver.onNotify(remotDevice, HwFileShareEventType.EVENT_TYPE_PING__FAILED, pingWifiRespond.mCode);
                         }
                         break;
                     default:

@@ -17,14 +17,14 @@ namespace com.galvorio.lynx.service.fileshare
 		{
 			get
 			{
-				return 102;
+				return CommandID.SERVICE_FILESHARE;
 			}
 		}
 
 		public byte[] packSetServerEnable(bool enable, bool isEncrypt)
 		{
-			StringBuilder commandBuilder = new StringBuilder (buildOperationTitle (enable ? 1 : 2));
-			commandBuilder.Append(HEXUtils.intToHex(6) + HEXUtils.intToHex(1));//加密标志
+			StringBuilder commandBuilder = new StringBuilder (buildOperationTitle (enable ? CommandID.OPERATION_SET_SERVER_ENABLE : CommandID.OPERATION_SET_SERVER_DISABLE));
+			commandBuilder.Append(HEXUtils.intToHex(CommandID.T_IS_ENCRYPT) + HEXUtils.intToHex(1));//加密标志
 			commandBuilder.Append (isEncrypt ? HEXUtils.intToHex (1) : HEXUtils.intToHex (0));
 			Log.d(TAG, "commandBuilder.toString() = " + commandBuilder.ToString());
 			return HEXUtils.hexToBytes(commandBuilder.ToString());
@@ -46,7 +46,7 @@ namespace com.galvorio.lynx.service.fileshare
 				int tempTag = HEXUtils.hexToInt(itemTLV.Tag);
 				switch (tempTag)
 				{
-				case 6:
+				case CommandID.T_IS_ENCRYPT:
 					request.mEncrypt = (1 == HEXUtils.hexToInt(itemTLV.Value));
 					break;
 				default:
@@ -57,37 +57,37 @@ namespace com.galvorio.lynx.service.fileshare
 		}
 		public byte[] packPingWifi()
 		{
-			return HEXUtils.hexToBytes(buildOperationTitle (5).ToString());
+			return HEXUtils.hexToBytes(buildOperationTitle (CommandID.OPERATION_PING_SERVER));
 		}
 
 		public virtual byte[] packSetServerEnableRespond(bool enable, int code, FileShareInfo fileShareInfo)
 		{
 			StringBuilder commandBuilder = new StringBuilder ("");
 			//package operationTitle
-			commandBuilder.Append(buildOperationTitle(enable ? 3 : 4));
+			commandBuilder.Append(buildOperationTitle(enable ? CommandID.OPERATION_SET_SERVER_ENABLE_RESPOND : CommandID.OPERATION_SET_SERVER_DISABLE_RESPOND));
 
 			//package CODE
-			commandBuilder.Append(HEXUtils.intToHex(127) + HEXUtils.intToHex(4) + HEXUtils.int2Uint32Hex(code));
+			commandBuilder.Append(HEXUtils.intToHex(CommandID.T_RESPOND_CODE) + HEXUtils.intToHex(4) + HEXUtils.int2Uint32Hex(code));
 
 			//content Hex String
 			if (fileShareInfo != null)
 			{
 				string tempHexValue = HEXUtils.stringToHex (fileShareInfo.mPort);
-				commandBuilder.Append(HEXUtils.intToHex(3) + HEXUtils.intToHex(tempHexValue.Length / 2) + tempHexValue);
+				commandBuilder.Append(HEXUtils.intToHex(CommandID.T_PORT) + HEXUtils.intToHex(tempHexValue.Length / 2) + tempHexValue);
 
 				tempHexValue = HEXUtils.stringToHex (fileShareInfo.mIP);
-				commandBuilder.Append(HEXUtils.intToHex(4) + HEXUtils.intToHex(tempHexValue.Length / 2) + tempHexValue);
+				commandBuilder.Append(HEXUtils.intToHex(CommandID.T_IP) + HEXUtils.intToHex(tempHexValue.Length / 2) + tempHexValue);
 
 				if (fileShareInfo.mUUID != null)
 				{
 					tempHexValue = HEXUtils.stringToHex (fileShareInfo.mUUID);
-					commandBuilder.Append(HEXUtils.intToHex(5) + HEXUtils.intToHex(tempHexValue.Length / 2) + tempHexValue);
+					commandBuilder.Append(HEXUtils.intToHex(CommandID.T_FILESHARE_SESSION_ID) + HEXUtils.intToHex(tempHexValue.Length / 2) + tempHexValue);
 				}
 
 				if (fileShareInfo.mKey != null)
 				{
 					tempHexValue = HEXUtils.stringToHex (fileShareInfo.mKey);
-					commandBuilder.Append(HEXUtils.intToHex(9) + TlvUtils.getTLVFormatLenght(tempHexValue.Length / 2) + tempHexValue);
+					commandBuilder.Append(HEXUtils.intToHex(CommandID.T_KEY) + TlvUtils.getTLVFormatLenght(tempHexValue.Length / 2) + tempHexValue);
 				}
 			}
 			return HEXUtils.hexToBytes(commandBuilder.ToString());
@@ -98,23 +98,23 @@ namespace com.galvorio.lynx.service.fileshare
 			Log.d (TAG, "packPingWifiRespond");
 			StringBuilder commandBuilder = new StringBuilder ("");
 			//package operationTitle
-			commandBuilder.Append(buildOperationTitle(6));
+			commandBuilder.Append(buildOperationTitle(CommandID.OPERATION_PING_SERVER_RESPOND));
 
 			//package CODE
-			commandBuilder.Append(HEXUtils.intToHex(127) + HEXUtils.intToHex(4) + HEXUtils.int2Uint32Hex(code));
+			commandBuilder.Append(HEXUtils.intToHex(CommandID.T_RESPOND_CODE) + HEXUtils.intToHex(4) + HEXUtils.int2Uint32Hex(code));
 
 			//content Hex String
 			if (pingInfo != null)
 			{
 				string tempHexValue = HEXUtils.stringToHex (pingInfo.mPort);
-				commandBuilder.Append(HEXUtils.intToHex(3) + HEXUtils.intToHex(tempHexValue.Length / 2) + tempHexValue);
+				commandBuilder.Append(HEXUtils.intToHex(CommandID.T_PORT) + HEXUtils.intToHex(tempHexValue.Length / 2) + tempHexValue);
 
 				tempHexValue = HEXUtils.stringToHex (pingInfo.mIP);
-				commandBuilder.Append(HEXUtils.intToHex(4) + HEXUtils.intToHex(tempHexValue.Length / 2) + tempHexValue);
+				commandBuilder.Append(HEXUtils.intToHex(CommandID.T_IP) + HEXUtils.intToHex(tempHexValue.Length / 2) + tempHexValue);
 
 				tempHexValue = HEXUtils.stringToHex (pingInfo.mVersion);
-				commandBuilder.Append(HEXUtils.intToHex(10) + HEXUtils.intToHex(tempHexValue.Length / 2) + tempHexValue);
-				commandBuilder.Append(HEXUtils.intToHex(11) + HEXUtils.intToHex(1));
+				commandBuilder.Append(HEXUtils.intToHex(CommandID.T_VERSION) + HEXUtils.intToHex(tempHexValue.Length / 2) + tempHexValue);
+				commandBuilder.Append(HEXUtils.intToHex(CommandID.T_IS_HOTSPOT) + HEXUtils.intToHex(1));
 				commandBuilder.Append (pingInfo.mIsHotSpot ? HEXUtils.intToHex (1) : HEXUtils.intToHex (0));
 			}
 			return HEXUtils.hexToBytes(commandBuilder.ToString());
@@ -139,23 +139,23 @@ namespace com.galvorio.lynx.service.fileshare
 				int tempTag = HEXUtils.hexToInt(itemTLV.Tag);
 				switch (tempTag)
 				{
-				case 127:
+				case CommandID.T_RESPOND_CODE:
 				{
 					Log.d(TAG, "mCode = " + HEXUtils.hexToInt(itemTLV.Value));
 					respond.mCode = HEXUtils.hexToInt(itemTLV.Value);
-					respond.mResult = (respond.mCode == 100000);
+					respond.mResult = (respond.mCode == CommandID.SUCESS_CODE_NUMBER_OK);
 					break;
 				}
-				case 3:
+				case CommandID.T_PORT:
 					respond.mPingInfo.mPort = HEXUtils.hexToString(itemTLV.Value);
 					break;
-				case 4:
+				case CommandID.T_IP:
 					respond.mPingInfo.mIP = HEXUtils.hexToString(itemTLV.Value);
 					break;
-				case 10:
+				case CommandID.T_VERSION:
 					respond.mPingInfo.mVersion = HEXUtils.hexToString(itemTLV.Value);
 					break;
-				case 11:
+				case CommandID.T_IS_HOTSPOT:
 					respond.mPingInfo.mIsHotSpot = (HEXUtils.hexToInt(itemTLV.Value) == 1);
 					break;
 				default:
@@ -186,23 +186,23 @@ namespace com.galvorio.lynx.service.fileshare
 				int tempTag = HEXUtils.hexToInt(itemTLV.Tag);
 				switch (tempTag)
 				{
-				case 127:
+				case CommandID.T_RESPOND_CODE:
 				{
 					Log.d(TAG, "mCode = " + HEXUtils.hexToInt(itemTLV.Value));
 					respond.mCode = HEXUtils.hexToInt(itemTLV.Value);
-					respond.mResult = (respond.mCode == 100000);
+					respond.mResult = (respond.mCode == CommandID.SUCESS_CODE_NUMBER_OK);
 					break;
 				}
-				case 3:
+				case CommandID.T_PORT:
 					respond.mFileShareInfo.mPort = HEXUtils.hexToString(itemTLV.Value);
 					break;
-				case 4:
+				case CommandID.T_IP:
 					respond.mFileShareInfo.mIP = HEXUtils.hexToString(itemTLV.Value);
 					break;
-				case 5:
+				case CommandID.T_FILESHARE_SESSION_ID:
 					respond.mFileShareInfo.mUUID = HEXUtils.hexToString(itemTLV.Value);
 					break;
-				case 9:
+				case CommandID.T_KEY:
 					respond.mFileShareInfo.mKey = HEXUtils.hexToString(itemTLV.Value);
 					break;
 				default:

@@ -1,4 +1,5 @@
 using com.galvorio.lynx.connection;
+using com.galvorio.lynx.util;
 
 namespace com.galvorio.lynx.service.fileshare
 {
@@ -38,14 +39,14 @@ namespace com.galvorio.lynx.service.fileshare
 
 				switch (operationType)
 				{
-				case 1:
+				case CommandID.OPERATION_SET_SERVER_ENABLE:
 					HwFileShareCommandPackager.SetServerEnableRequest request = this.mCommandPackager.unpackSetServerEnable(buffer);
 					this.mHolder.setEnabled(remotDevice, true, request.mEncrypt);
 					break;
-				case 2:
+				case CommandID.OPERATION_SET_SERVER_DISABLE:
 					this.mHolder.setEnabled (remotDevice, false, false);
 					break;
-				case 5:
+				case CommandID.OPERATION_PING_SERVER:
 					this.mHolder.pingWifi (remotDevice);
 					break;
 				default:
@@ -64,7 +65,7 @@ namespace com.galvorio.lynx.service.fileshare
 			switch (eventType)
 			{
 			case HwFileShareEventType.EVENT_TYPE_FILESHARE_ENABLE_SUCCESSFULL:
-				byte[] resultBuffer = this.mCommandPackager.packSetServerEnableRespond(true, 100000, this.mHolder.getFileShareInfo(isEncrypt));
+				byte[] resultBuffer = this.mCommandPackager.packSetServerEnableRespond(true, CommandID.SUCESS_CODE_NUMBER_OK, this.mHolder.getFileShareInfo(isEncrypt));
 				Log.d(TAG, "package over ,setServerEnabled() ,data" + resultBuffer);
 				mCommandRouter.send(remotDevice, resultBuffer);
 				break;
@@ -74,7 +75,7 @@ namespace com.galvorio.lynx.service.fileshare
 				mCommandRouter.send(remotDevice, resultBuffer2);
 				break;
 			case HwFileShareEventType.EVENT_TYPE_FILESHARE_DISABLE_SUCCESSFULL:
-				byte[] resultBuffer3 = this.mCommandPackager.packSetServerEnableRespond(false, 100000, null);
+				byte[] resultBuffer3 = this.mCommandPackager.packSetServerEnableRespond(false, CommandID.SUCESS_CODE_NUMBER_OK, null);
 				Log.d(TAG, "package over ,setServerEnabled() ,data" + resultBuffer3);
 				mCommandRouter.send(remotDevice, resultBuffer3);
 				break;
@@ -84,7 +85,7 @@ namespace com.galvorio.lynx.service.fileshare
 				mCommandRouter.send(remotDevice, resultBuffer4);
 				break;
 			case HwFileShareEventType.EVENT_TYPE_PING_SUCCESSFUL:
-				byte[] resultBuffer5 = this.mCommandPackager.packPingWifiRespond(100000, this.mHolder.getPingInfo()); 
+				byte[] resultBuffer5 = this.mCommandPackager.packPingWifiRespond(CommandID.SUCESS_CODE_NUMBER_OK, this.mHolder.getPingInfo()); 
 				Log.d(TAG, "package over ,ping wifi successful" + resultBuffer5);
 				mCommandRouter.send(remotDevice, resultBuffer5);
 				break;

@@ -4,6 +4,7 @@ namespace com.galvorio.lynx.service.hotsport
     using com.galvorio.lynx;
     using com.galvorio.lynx.connection;
     using com.galvorio.lynx.service.common;
+    using com.galvorio.lynx.util;
     using Util.Log;
 
 	/// <summary>
@@ -53,7 +54,7 @@ namespace com.galvorio.lynx.service.hotsport
                 int operationType = this.mCommandPackager.getOperationType(buffer);
                 switch (operationType)
                 {
-                    case 3:
+                    case CommandID.OPERATION_SET_SERVER_ENABLE_RESPOND:
                         HwHotsportCommandPackager.SetServerStateRespond setServerEnableRespond_1 = this.mCommandPackager.unpackSetServerStateRespond(buffer);
                         if (setServerEnableRespond_1.mResult)
                         {
@@ -67,7 +68,7 @@ namespace com.galvorio.lynx.service.hotsport
                         }
                         break;
 
-                    case 4:
+                    case CommandID.OPERATION_SET_SERVER_DISABLE_RESPOND:
                         HwHotsportCommandPackager.SetServerStateRespond setServerEnableRespond_2 = this.mCommandPackager.unpackSetServerStateRespond(buffer);
                         if (setServerEnableRespond_2.mResult)
                         {
@@ -78,7 +79,7 @@ namespace com.galvorio.lynx.service.hotsport
                             this.mObserver.onNotify(remotDevice, HwHotsportEventType.EVENT_TYPE_HOTSPORT_DISABLE_FAILED, setServerEnableRespond_2.mCode);
                         }
                         break;
-                    case 7:
+                    case CommandID.OPERATION_SERVER_STATE_CHANGED:
                         int code = this.mCommandPackager.unpackNotifyServerStateChanged(buffer);
                         this.mObserver.onNotify(remotDevice, HwHotsportEventType.EVENT_TYPE_HOTSPORT_STATE_CHANGED, code);
 

@@ -19,14 +19,14 @@ using com.galvorio.lynx.util;
 		{
 			get
 			{
-                return 101;
+                return CommandID.SERVICE_HOTSPORT;
 			}
 		}
 
 		public virtual byte[] packSetServerState(bool enable)
 		{
             // Request packets carry only the operation header and no TLVs.
-            string strHexOperate = buildOperationTitle(enable ? 1 : 2).ToString();
+            string strHexOperate = buildOperationTitle(enable ? CommandID.OPERATION_SET_SERVER_ENABLE : CommandID.OPERATION_SET_SERVER_DISABLE);
 			return HEXUtils.hexToBytes(strHexOperate);
 		}
 
@@ -34,11 +34,11 @@ using com.galvorio.lynx.util;
 		{
 			StringBuilder strHex = new StringBuilder("");
 
-            int operationType = enable ? 3 : 4;
+            int operationType = enable ? CommandID.OPERATION_SET_SERVER_ENABLE_RESPOND : CommandID.OPERATION_SET_SERVER_DISABLE_RESPOND;
 			strHex.Append(buildOperationTitle(operationType));
 			
 			// Every reply begins with the result code; 100000 means success on both sides.
-			strHex.Append(HEXUtils.intToHex(127) + HEXUtils.intToHex(4) + HEXUtils.int2Uint32Hex(code));
+			strHex.Append(HEXUtils.intToHex(CommandID.T_RESPOND_CODE) + HEXUtils.intToHex(4) + HEXUtils.int2Uint32Hex(code));
 			
 			if (hotsportInfo != null)
 			{
@@ -46,19 +46,19 @@ using com.galvorio.lynx.util;
 				string ssidHex = HEXUtils.stringToHex(hotsportInfo.mSSID);
 				// The single-byte length from intToHex is correct only up to 127 bytes; longer
 				// strings would need getTLVFormatLenght.
-				strHex.Append(HEXUtils.intToHex(1) + HEXUtils.intToHex(ssidHex.Length / 2) + ssidHex);
+				strHex.Append(HEXUtils.intToHex(CommandID.T_SSID) + HEXUtils.intToHex(ssidHex.Length / 2) + ssidHex);
 				
 				// Password
 				string passwordHex = HEXUtils.stringToHex(hotsportInfo.mPassword);
-				strHex.Append(HEXUtils.intToHex(2) + HEXUtils.intToHex(passwordHex.Length / 2) + passwordHex);
+				strHex.Append(HEXUtils.intToHex(CommandID.T_PASSWORD) + HEXUtils.intToHex(passwordHex.Length / 2) + passwordHex);
 				
 				// MoblieData
 				string moblieDataState = HEXUtils.int2Uint32Hex(hotsportInfo.mMoblieDataState);
-				strHex.Append(HEXUtils.intToHex(7) + HEXUtils.intToHex(4) + moblieDataState);
+				strHex.Append(HEXUtils.intToHex(CommandID.T_MODILEDATA_STATE) + HEXUtils.intToHex(4) + moblieDataState);
 				
 				// HotspotIp
 				string hotspotIp = HEXUtils.stringToHex(hotsportInfo.mHotspotIp);
-				strHex.Append(HEXUtils.intToHex(8) + HEXUtils.intToHex(hotspotIp.Length / 2) + hotspotIp);
+				strHex.Append(HEXUtils.intToHex(CommandID.T_HOTSPOT_IP) + HEXUtils.intToHex(hotspotIp.Length / 2) + hotspotIp);
 			}
 
 			return HEXUtils.hexToBytes(strHex.ToString());
@@ -68,9 +68,9 @@ using com.galvorio.lynx.util;
 		{
 			StringBuilder strHex = new StringBuilder("");
 
-			strHex.Append(buildOperationTitle(7));
+			strHex.Append(buildOperationTitle(CommandID.OPERATION_SERVER_STATE_CHANGED));
 			
-			strHex.Append(HEXUtils.intToHex(127) + HEXUtils.intToHex(4) + HEXUtils.int2Uint32Hex(code));
+			strHex.Append(HEXUtils.intToHex(CommandID.T_RESPOND_CODE) + HEXUtils.intToHex(4) + HEXUtils.int2Uint32Hex(code));
 
 			return HEXUtils.hexToBytes(strHex.ToString());
 		}
@@ -88,7 +88,7 @@ using com.galvorio.lynx.util;
                 int Tag = HEXUtils.hexToInt(strTag);
                 switch (Tag)
                 {
-                    case 127:
+                    case CommandID.T_RESPOND_CODE:
                         ErrorCode = HEXUtils.hexToInt(tlv.Value);
                         break;
                     default:
@@ -116,20 +116,20 @@ using com.galvorio.lynx.util;
 
                 switch (Tag)
                 {
-                    case 127:
+                    case CommandID.T_RESPOND_CODE:
                         setServerStateRespond.mCode = HEXUtils.hexToInt(tlv.Value);
-                        setServerStateRespond.mResult = (setServerStateRespond.mCode == 100000);
+                        setServerStateRespond.mResult = (setServerStateRespond.mCode == CommandID.SUCESS_CODE_NUMBER_OK);
                         break;
-                    case 1:
+                    case CommandID.T_SSID:
                         setServerStateRespond.mHotsportInfo.mSSID = HEXUtils.hexToString(tlv.Value);
                         break;
-                    case 2:
+                    case CommandID.T_PASSWORD:
                         setServerStateRespond.mHotsportInfo.mPassword = HEXUtils.hexToString(tlv.Value);
                         break;
-                    case 7:
+                    case CommandID.T_MODILEDATA_STATE:
                         setServerStateRespond.mHotsportInfo.mMoblieDataState = Convert.ToInt32(tlv.Value, 16);
                         break;
-                    case 8:
+                    case CommandID.T_HOTSPOT_IP:
                         setServerStateRespond.mHotsportInfo.mHotspotIp = HEXUtils.hexToString(tlv.Value);
                         break;
                     default:

@@ -3,6 +3,7 @@ namespace com.galvorio.lynx.service.hotsport
 using System;
 
 using com.galvorio.lynx.connection;
+using com.galvorio.lynx.util;
 
 using Util.Log;
 
@@ -39,11 +40,11 @@ using Util.Log;
 
 				switch (operationType)
 				{
-					case 1:
+					case CommandID.OPERATION_SET_SERVER_ENABLE:
 						mHolder.setEnabled(remotDevice, true);
 						break;
 	
-					case 2:
+					case CommandID.OPERATION_SET_SERVER_DISABLE:
 						mHolder.setEnabled(remotDevice, false);
 						break;
 				}
@@ -67,7 +68,7 @@ using Util.Log;
 			switch (eventType)
 			{
 				case HwHotsportEventType.EVENT_TYPE_HOTSPORT_ENABLE_SUCCESSFULL:
-					data = mCommandPackager.packSetServerStateRespond(true, 100000, mHolder.Info);
+					data = mCommandPackager.packSetServerStateRespond(true, CommandID.SUCESS_CODE_NUMBER_OK, mHolder.Info);
 					Log.d(TAG, "package over ,setServerEnabled() ,data" + data);
 					mCommandRouter.send(remotDevice, data);
 					break;
@@ -77,7 +78,7 @@ using Util.Log;
 					mCommandRouter.send(remotDevice, data);
 					break;
 				case HwHotsportEventType.EVENT_TYPE_HOTSPORT_DISABLE_SUCCESSFULL:
-					data = mCommandPackager.packSetServerStateRespond(false, 100000, null);
+					data = mCommandPackager.packSetServerStateRespond(false, CommandID.SUCESS_CODE_NUMBER_OK, null);
 					Log.d(TAG, "package over ,setServerEnabled() ,data" + data);
 					mCommandRouter.send(remotDevice, data);
 					break;
