@@ -66,7 +66,6 @@ namespace com.galvorio.lynx.connection
                     // A failed send drops the link. Clearing BluetoothChannel turns BtEnable off,
                     // which notifies the device manager.
                     channelHandler.close();
-                    channelHandler = null;
                     remotDevice.BluetoothChannel = null;
                 }
                 return errorCode;

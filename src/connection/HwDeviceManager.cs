@@ -27,18 +27,16 @@ namespace com.galvorio.lynx.connection
         /// <returns></returns>
         public virtual HwDevice getDeviceByBluetooth(string name, string macBtAddress)
         {
-            HwDevice device = null;
             // Devices are matched by Bluetooth MAC only, and an existing device keeps its old
             // name. A new device is listed without notifying the listener.
             foreach (HwDevice hwDevice in mDevices)
             {
                 if (hwDevice.BtMacAddr.Equals(macBtAddress))
                 {
-                    device = hwDevice;
-                    return device;
+                    return hwDevice;
                 }
             }
-            device = new HwDevice(this);
+            HwDevice device = new HwDevice(this);
             device.BtMacAddr = macBtAddress;
             device.Name = name;
             mDevices.Add(device);

@@ -148,10 +148,8 @@ namespace com.galvorio.lynx.security
                         RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048);
                         xmlPrivateKey = rsa.ToXmlString(true);
                         String xmlPublicKey = rsa.ToXmlString(false);
-                        String selfKeyStr = "";
                         byte[] salt = HwSecurityUtil.getSalt();
-                        selfKeyStr = HwSecurityUtil.AESEncode(xmlPrivateKey, id, xmlPublicKey, salt);
-                        String saltstr = Convert.ToBase64String(salt);
+                        String selfKeyStr = HwSecurityUtil.AESEncode(xmlPrivateKey, id, xmlPublicKey, salt);
                         selfKeyStr = Convert.ToBase64String(salt) + "&&" + selfKeyStr;
 
                         selfCer = new HwCertificate(xmlPublicKey);
@@ -326,9 +324,7 @@ namespace com.galvorio.lynx.security
             string msgXML = "";
             try
             {
-                int STEP;
-                STEP = HwSession.RECEIVE_REQUEST_AUTHORIZATION;
-                HwMessage msg = new HwMessage(GUID, STEP, HwFormatUtil.TransCert2XML(selfCer));
+                HwMessage msg = new HwMessage(GUID, HwSession.RECEIVE_REQUEST_AUTHORIZATION, HwFormatUtil.TransCert2XML(selfCer));
                 Log.i(TAG, "getSelfCertMsg() has xmlPrivateKey :" + !string.IsNullOrEmpty(xmlPrivateKey));
                 Log.i(TAG, "getSelfCertMsg() msg :" + msg);
                 msgXML = HwFormatUtil.TransMsg2XML(msg, xmlPrivateKey);
@@ -350,8 +346,7 @@ namespace com.galvorio.lynx.security
                 toSaveTrustedCertificate(msgXmlCer);
             }
 
-            int STEP = HwSession.RECEIVE_RESPONSE_AUTHORIZATION;
-            HwMessage msg = new HwMessage(session.getId(), STEP, "");
+            HwMessage msg = new HwMessage(session.getId(), HwSession.RECEIVE_RESPONSE_AUTHORIZATION, "");
             if (result && verifyRSAKey())
             {
                 msg.setData(HwFormatUtil.TransCert2XML(selfCer));
@@ -447,8 +442,7 @@ namespace com.galvorio.lynx.security
             }
             HwCertificate foundCer = findTrustedCertificate(verfiyData);
             bool hadFind = foundCer != null;
-            int STEP = HwSession.RECEIVE_CLIENT_GENERATE_VERIFY_INFO;
-            HwMessage msg = new HwMessage(session.getId(), STEP, "");
+            HwMessage msg = new HwMessage(session.getId(), HwSession.RECEIVE_CLIENT_GENERATE_VERIFY_INFO, "");
             string verfiyCode;
             if (hadFind)
             {
@@ -503,9 +497,8 @@ namespace com.galvorio.lynx.security
                 string s3 = HwSecurityUtil.RSADecrypt(xmlPrivateKey, verfiyData);
                 try
                 {
-                    int STEP = HwSession.RECEIVE_SERVER_VERIFY_RESULT;
                     string verfiy = session.getVerfiyData();
-                    HwMessage msg = new HwMessage(session.getId(), STEP, "");
+                    HwMessage msg = new HwMessage(session.getId(), HwSession.RECEIVE_SERVER_VERIFY_RESULT, "");
                     if (verfiy != null && verfiy.Equals(s3))
                     {
                         Log.i(TAG, "ProcessReceiveData(): verify: true");
@@ -527,8 +520,7 @@ namespace com.galvorio.lynx.security
 
         private static void ProcessRequestAuthentication(HwSession session)
         {
-            int STEP = HwSession.RECEIVE_REQUEST_AUTHENTICATION;
-            string xml = HwFormatUtil.TransMsg2XML(new HwMessage(session.getId(), STEP, selfCer.getId()), xmlPrivateKey);
+            string xml = HwFormatUtil.TransMsg2XML(new HwMessage(session.getId(), HwSession.RECEIVE_REQUEST_AUTHENTICATION, selfCer.getId()), xmlPrivateKey);
             if (string.IsNullOrEmpty(xml))
             {
                 ProcessError(session, HwSession.CANNOT_GET_MSG_STR);
@@ -544,9 +536,8 @@ namespace com.galvorio.lynx.security
             bool needResponse = false;
             HwCertificate foundCer = findTrustedCertificate(strId);
             bool hadFind = foundCer != null;
-            int STEP = HwSession.RECEIVE_RESPONSE_AUTHENTICATION;
             string deviceVerifyCode;
-            HwMessage msg = new HwMessage(session.getId(), STEP, "");
+            HwMessage msg = new HwMessage(session.getId(), HwSession.RECEIVE_RESPONSE_AUTHENTICATION, "");
             if (hadFind)
             {
                 deviceVerifyCode = getUuid();
@@ -574,8 +565,7 @@ namespace com.galvorio.lynx.security
             string enStr = HwXMLUtil.GetMiddleString(xmlInfo, "<VerfiyData>", "</VerfiyData>");
             string deStr = HwSecurityUtil.RSADecrypt(xmlPrivateKey, enStr);
             HwCertificate foundCer = findTrustedCertificate(strId);
-            int STEP = HwSession.RECEIVE_SERVER_VERIFY_INFO;
-            HwMessage msg = new HwMessage(session.getId(), STEP, "ERROR");
+            HwMessage msg = new HwMessage(session.getId(), HwSession.RECEIVE_SERVER_VERIFY_INFO, "ERROR");
             if (foundCer != null)
             {
                 string str1 = HwSecurityUtil.RSAEncrypt(foundCer.getPubKey(), deStr);
@@ -592,8 +582,7 @@ namespace com.galvorio.lynx.security
         private static void ProcessGetServerGenerateVerifyInfo(HwSession session)
         {
             string msgStr = session.getMsg().getData();
-            int STEP = HwSession.RECEIVE_CLIENT_VERIFY_INFO;
-            HwMessage msg = new HwMessage(session.getId(), STEP, "ERROR");
+            HwMessage msg = new HwMessage(session.getId(), HwSession.RECEIVE_CLIENT_VERIFY_INFO, "ERROR");
             bool needResponse = false;
             if (msgStr.Equals("ERROR"))
             {
@@ -686,8 +675,7 @@ namespace com.galvorio.lynx.security
 
         public static void EndVerify(bool isSelfSession)
         {
-            int STEP = HwSession.RECEIVE_END_VERIFY;
-            string xml = HwFormatUtil.TransMsg2XML(new HwMessage(Guid.NewGuid().ToString().ToUpperInvariant(), STEP, ""), xmlPrivateKey);
+            string xml = HwFormatUtil.TransMsg2XML(new HwMessage(Guid.NewGuid().ToString().ToUpperInvariant(), HwSession.RECEIVE_END_VERIFY, ""), xmlPrivateKey);
             sendMessageAndWaitResponse(xml, isSelfSession);
         }
 

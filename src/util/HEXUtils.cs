@@ -80,7 +80,7 @@ namespace com.galvorio.lynx.util
 				// 转换汉字到Unicode
 				for (int i = 0; i < @string.Length; i++)
 				{
-					int c = (int)@string[i];
+					int c = @string[i];
 					string temp = c.ToString("x");
 					// 大于128则为汉字
 					if (c > 128)
@@ -114,7 +114,7 @@ namespace com.galvorio.lynx.util
 				string temp2 = "";
 				for (int i = 0; i < number; i++)
 				{
-					string temp1 = unicode.Substring(i * 4, ((i + 1) * 4) - (i * 4));
+					string temp1 = unicode.Substring(i * 4, 4);
 					// 截取后两个字符
 					temp2 = temp1.Substring(2);
 					char c = Convert.ToChar((Convert.ToInt32(temp1.Substring(0, 2) + "00", 16) + Convert.ToInt32(temp2, 16)));

@@ -74,8 +74,7 @@ namespace com.galvorio.lynx.wrapper
             Log.Log.i(TAG, "packet.length" + buffer.Length + ",packet = "
                     + buffer);
             // The wrapper returns null for an empty buffer, and sendsliceData would then throw.
-            List<byte[]> sliceData = null;
-            sliceData = mBluetoothDataWrpperBase
+            List<byte[]> sliceData = mBluetoothDataWrpperBase
                     .wrapCommandPackets(buffer.Length, buffer, mSliceSize);
             return sendsliceData(sliceData);
         }
@@ -175,7 +174,6 @@ namespace com.galvorio.lynx.wrapper
                 }
 
             } while (!sliceResponse.receivedAll);
-            mSendBuffer = null;
 
             // The buffer is sized to the exact sum of the slice lengths.
             mSendBuffer = ByteBuffer.Allocate(getAllSliceNum(bs));
