@@ -1,7 +1,7 @@
 namespace com.galvorio.lynx.connection
 {
     using ICommandChannel = com.galvorio.lynx.adapter.api.ICommandChannel;
-    using BluetoothDataWrapperTransport = com.galvorio.lynx.wrapper.BluetoothDataWrapperChannel;
+    using BluetoothDataWrapperChannel = com.galvorio.lynx.wrapper.BluetoothDataWrapperChannel;
     using IBluetoothAccepter = com.galvorio.lynx.adapter.api.IBluetoothAccepter;
     using IReceiverObserver = com.galvorio.lynx.adapter.api.IReceiverObserver;
     using HwLynxPlatformAdapterFactory = com.galvorio.lynx.adapter.api.HwLynxPlatformAdapterFactory;
@@ -52,15 +52,15 @@ namespace com.galvorio.lynx.connection
             Log.d(TAG, "startBluetoothListen");
             // The platform must set the accepter on the factory before this call.
             mBuilder = HwLynxPlatformAdapterFactory.getInstance().getCommandReceiverAccepter();
-            mBuilder.registerReceiverObserver(new IReceiverObserverAnonymousInnerClassHelper(this));
+            mBuilder.registerReceiverObserver(new ReceiverObserver(this));
             mBuilder.start();
         }
 
-        private class IReceiverObserverAnonymousInnerClassHelper : IReceiverObserver
+        private class ReceiverObserver : IReceiverObserver
         {
             private readonly HwLynxStack outerInstance;
 
-            public IReceiverObserverAnonymousInnerClassHelper(HwLynxStack outerInstance)
+            public ReceiverObserver(HwLynxStack outerInstance)
             {
                 this.outerInstance = outerInstance;
             }
@@ -70,7 +70,7 @@ namespace com.galvorio.lynx.connection
                 Log.d(TAG, "addCommandReceiverImp  :" + channelHandler.getName());
                 // Incoming links are wrapped like outgoing ones, then verified with this side as
                 // non-initiator.
-                channelHandler = new BluetoothDataWrapperTransport(channelHandler);
+                channelHandler = new BluetoothDataWrapperChannel(channelHandler);
                 outerInstance.verifyChannel(channelHandler, false);
 
             }
@@ -103,7 +103,7 @@ namespace com.galvorio.lynx.connection
             Log.d(TAG, "connect success and add wrapper");
             // The wrapper goes on before verification, so the check and all later traffic pass
             // through it.
-            channelHandler = new BluetoothDataWrapperTransport(channelHandler);
+            channelHandler = new BluetoothDataWrapperChannel(channelHandler);
             return verifyChannel(channelHandler, true);
         }
 

@@ -29,7 +29,7 @@ namespace com.galvorio.lynx.util
 				// A negative int formats as eight hex digits of its two's complement, so the last
 				// two are kept: -1 -> "ffffffff" -> "ff".
 				strHex = num.ToString("x");
-				strHex = StringHelperClass.SubstringSpecial(strHex, strHex.Length - 2, strHex.Length);
+				strHex = strHex.Substring(strHex.Length - 2);
 			}
 			return strHex;
 		}
@@ -188,7 +188,7 @@ namespace com.galvorio.lynx.util
 				return null;
 			}
 			char[] hexChars = hex.ToCharArray();
-			sbyte[] bytes = new sbyte[hex.Length / 2]; // 每2个16进制位转换为1个字节
+			byte[] bytes = new byte[hex.Length / 2]; // 每2个16进制位转换为1个字节
 			string str = "0123456789ABCDEF";
 			for (int i = 0; i < bytes.Length; i++)
 			{
@@ -196,9 +196,9 @@ namespace com.galvorio.lynx.util
 				// input yields wrong bytes rather than an error.
 				int n = str.IndexOf(hexChars[2 * i]) * 16;
 				n += str.IndexOf(hexChars[2 * i + 1]);
-				bytes[i] = (sbyte)(n & 0xff);
+				bytes[i] = (byte)(n & 0xff);
 			}
-			return StringHelperClass.NewString(bytes);
+			return Encoding.UTF8.GetString(bytes);
 		}
 
 		public static string stringToHex(string @string)
@@ -206,7 +206,7 @@ namespace com.galvorio.lynx.util
 			char[] hexChars = "0123456789ABCDEF".ToCharArray();
 			StringBuilder hex = new StringBuilder("");
 			int n;
-			sbyte[] bytes = StringHelperClass.GetBytes(@string);
+			byte[] bytes = Encoding.UTF8.GetBytes(@string);
 			for (int i = 0; i < bytes.Length; i++)
 			{
 				n = (bytes[i] & 0xF0) >> 4;

@@ -33,14 +33,12 @@ namespace com.galvorio.lynx.util
 		/// <summary>
 		/// Carries the decoded length and the hex index just past the length field.
 		/// </summary>
-		internal class LPositon : Object
+		internal class LPositon
 		{
-			private readonly TlvUtils outerInstance;
 			internal int _vL;
 			internal int _position;
-			public LPositon(TlvUtils outerInstance, int _vL, int position)
+			public LPositon(int _vL, int position)
 			{
-				this.outerInstance = outerInstance;
 				this._vL = _vL;
 				this._position = position;
 			}
@@ -183,7 +181,7 @@ namespace com.galvorio.lynx.util
 			}
 			// 指向下一个位置
 			position += 2;
-			return new LPositon(this, length, position);
+			return new LPositon(length, position);
 		}
 
 		/// <summary>

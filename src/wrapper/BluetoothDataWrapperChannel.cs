@@ -3,7 +3,7 @@ using Util.Data;
 using com.galvorio.lynx.util;
 using System;
 using System.Collections.Generic;
-using Log = Util.Log;
+using Log = Util.Log.Log;
 
 namespace com.galvorio.lynx.wrapper
 {
@@ -71,7 +71,7 @@ namespace com.galvorio.lynx.wrapper
          */
         public int send(byte[] buffer)
         {
-            Log.Log.i(TAG, "packet.length" + buffer.Length + ",packet = "
+            Log.i(TAG, "packet.length" + buffer.Length + ",packet = "
                     + buffer);
             // The wrapper returns null for an empty buffer, and sendsliceData would then throw.
             List<byte[]> sliceData = mBluetoothDataWrpperBase
@@ -123,7 +123,7 @@ namespace com.galvorio.lynx.wrapper
                 // keeps reading.
                 if (checkResponse(receiveBuffer))
                 {
-                    Log.Log.d(TAG, "before parseResponsePacket receiveLength = "
+                    Log.d(TAG, "before parseResponsePacket receiveLength = "
                             + receiveLength + ",buffer length  = "
                             + receiveBuffer.Length);
                     // The declared data length plus 4 gives the byte count handed to the parser as
@@ -136,7 +136,7 @@ namespace com.galvorio.lynx.wrapper
                     if (actualLength > receiveLength
                             || actualLength > receiveBuffer.Length)
                     {
-                        Log.Log.d(TAG, "actualLength > receiveLength");
+                        Log.d(TAG, "actualLength > receiveLength");
                         mCachBuffer = null;
                         bs.Clear();
                         return -1;
@@ -150,7 +150,7 @@ namespace com.galvorio.lynx.wrapper
                     // pass. For example, 60 bytes read with actualLength 40 caches the last 20.
                     if (actualLength < receiveLength)
                     {
-                        Log.Log.d(TAG, "actualLength < receiveLength");
+                        Log.d(TAG, "actualLength < receiveLength");
                         mCachBuffer = new byte[receiveLength - actualLength];
                         System.Array.Copy(receiveBuffer, actualLength,
                                 mCachBuffer, 0, receiveLength - actualLength);
@@ -170,7 +170,7 @@ namespace com.galvorio.lynx.wrapper
                 if (sliceResponse.data != null && sliceResponse.success)
                 {
                     bs.Add(sliceResponse.data);
-                    Log.Log.d(TAG, "bs.size" + bs.Count);
+                    Log.d(TAG, "bs.size" + bs.Count);
                 }
 
             } while (!sliceResponse.receivedAll);
@@ -187,19 +187,19 @@ namespace com.galvorio.lynx.wrapper
 
             bs.Clear();
 
-            Log.Log.d(TAG, "receive receiveBuffer " + mSendBuffer.ToArray());
+            Log.d(TAG, "receive receiveBuffer " + mSendBuffer.ToArray());
 
             // A reply larger than the caller's buffer returns -1, and the assembled data is not
             // kept.
             if (sendBuffer.Length > buffer.Length)
             {
-                Log.Log.d(TAG, "sendBuffer.Length > buffer.Length");
+                Log.d(TAG, "sendBuffer.Length > buffer.Length");
                 return -1;
             }
 
             System.Array.Copy(sendBuffer, 0, buffer, 0, sendBuffer.Length);
 
-            Log.Log.d(TAG, "receive ALL  buffer.length" + mSendBuffer.ToArray().Length
+            Log.d(TAG, "receive ALL  buffer.length" + mSendBuffer.ToArray().Length
                     + ",buffer = " + buffer);
 
             // Returns the number of bytes copied into the caller's buffer.
@@ -231,7 +231,7 @@ namespace com.galvorio.lynx.wrapper
         /// </summary>
         public void setPacketMax(int mSliceSize)
         {
-            Log.Log.d(TAG, "setPacketMax,mSliceSize= " + mSliceSize + "");
+            Log.d(TAG, "setPacketMax,mSliceSize= " + mSliceSize + "");
             this.mSliceSize = mSliceSize;
         }
 
@@ -247,7 +247,7 @@ namespace com.galvorio.lynx.wrapper
             {
                 total = total + list[i].Length;
             }
-            Log.Log.d(TAG, "getAllSliceNum = " + total);
+            Log.d(TAG, "getAllSliceNum = " + total);
             return total;
         }
 
@@ -260,7 +260,7 @@ namespace com.galvorio.lynx.wrapper
             int result = 0;
             foreach (byte[] bsTemp in sliceData)
             {
-                Log.Log.d(TAG, "sliceData.size = " + sliceData.Count
+                Log.d(TAG, "sliceData.size = " + sliceData.Count
                         + ",sendsliceData,bsTemp = "
                         + HEXUtils.byteToHex(bsTemp));
                 result += mCommandChannel.send(bsTemp);
@@ -287,7 +287,7 @@ namespace com.galvorio.lynx.wrapper
             bool result = false;
             int packetLength = Math.Min(BluetoothDataWrapperBase.getResponseDataLength(data) + 4, data.Length);
             String hexString = HEXUtils.byteToHex(data).Substring(0, 2 * packetLength);
-            Log.Log.d(TAG, "hexString = " + hexString + ",hexString.length() = "
+            Log.d(TAG, "hexString = " + hexString + ",hexString.length() = "
                     + hexString.Length);
             // The first two hex digits are taken before the length check, so an empty array makes
             // Substring throw.
@@ -304,7 +304,7 @@ namespace com.galvorio.lynx.wrapper
                     result = true;
                 }
             }
-            Log.Log.d(TAG, "checkResponse ,flag = " + result);
+            Log.d(TAG, "checkResponse ,flag = " + result);
             return result;
         }
     }

@@ -35,9 +35,9 @@ namespace com.galvorio.lynx.service.fileshare
 			public bool mEncrypt;
 		}
 
-		public HwFileShareCommandPackager.SetServerEnableRequest unpackSetServerEnable(byte[] buffer)
+		public SetServerEnableRequest unpackSetServerEnable(byte[] buffer)
 		{
-			HwFileShareCommandPackager.SetServerEnableRequest request = new HwFileShareCommandPackager.SetServerEnableRequest();
+			SetServerEnableRequest request = new SetServerEnableRequest();
 			string tempStr = getValue (HEXUtils.byteToHex (buffer));
 
 			TLVFather tlvValue = tlvUtil.builderTlvList(tempStr);
@@ -127,9 +127,9 @@ namespace com.galvorio.lynx.service.fileshare
 			public PingInfo mPingInfo;
 		}
 
-		public virtual HwFileShareCommandPackager.PingWifiRespond unpackPingWifiRespond(byte[] buffer)
+		public virtual PingWifiRespond unpackPingWifiRespond(byte[] buffer)
 		{
-			HwFileShareCommandPackager.PingWifiRespond respond = new HwFileShareCommandPackager.PingWifiRespond();
+			PingWifiRespond respond = new PingWifiRespond();
 
 			string tempStr = getValue (HEXUtils.byteToHex (buffer));
 			TLVFather tlvValue = tlvUtil.builderTlvList(tempStr);
@@ -172,9 +172,9 @@ namespace com.galvorio.lynx.service.fileshare
 			public FileShareInfo mFileShareInfo;
 		}
 
-		public virtual HwFileShareCommandPackager.SetServerEnableRespond unpackSetServerStateRespond(byte[] buffer)
+		public virtual SetServerEnableRespond unpackSetServerStateRespond(byte[] buffer)
 		{
-			HwFileShareCommandPackager.SetServerEnableRespond respond = new HwFileShareCommandPackager.SetServerEnableRespond();
+			SetServerEnableRespond respond = new SetServerEnableRespond();
 
 			string tempStr = getValue (HEXUtils.byteToHex (buffer));
 			Log.d(TAG, "Recieve SetFileShareServerEnableRespond, length = " + tempStr.Length);
